@@ -81,6 +81,8 @@ public partial class CrashReporter : Form
                 failure_title, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
         }
 
+        // Mono ignores Close on a disabled form.
+        Enabled = true;
         Close();
     }
 

@@ -64,8 +64,7 @@ namespace Acclimate_Crash_Reporter
                 if (args.Length > 0)
                 {
                     // This lets the relative "Config.data" resolve next to the executable.
-                    Directory.SetCurrentDirectory(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule
-                        .FileName));
+                    Directory.SetCurrentDirectory(Path.GetDirectoryName(Application.ExecutablePath));
                     path = args[0];
                     project = args[1];
                     // A leading quote is taken to pair with a trailing one, and both characters
