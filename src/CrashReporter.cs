@@ -47,13 +47,15 @@ public partial class CrashReporter : Form
             // The form stays disabled while the synchronous send runs, so a second click cannot
             // send again. The form closes afterwards on success and on failure alike.
             Enabled = false;
-            var smtpServer = new SmtpClient(m_config.smtpSever, m_config.smtpPort);
+            using var smtpServer = new SmtpClient(m_config.smtpSever, m_config.smtpPort);
             smtpServer.EnableSsl = m_config.useSSL;
             smtpServer.UseDefaultCredentials = false;
             smtpServer.Credentials =
                 new System.Net.NetworkCredential(m_config.senderMail, m_config.senderPassword);
             smtpServer.DeliveryMethod = SmtpDeliveryMethod.Network;
-            var mail = new MailMessage("CrashReporter " + m_config.senderMail, m_config.receiverMail);
+            using var mail = new MailMessage("CrashReporter " + m_config.senderMail, m_config.receiverMail);
+            // Mono's MailMessage.Dispose leaves the attachments' files open, so they are disposed too.
+            using var attachments = mail.Attachments;
             mail.Subject = "Crashreport (" + m_report + ")";
             mail.Body =
                 "This is an automatic crash-report. The user included the following message:\n\n" + MessageBox.Text +

@@ -19,14 +19,25 @@ namespace Acclimate_Crash_Reporter
 
         /// <summary>
         /// Returns another running process with the same name and the same executable path, or
-        /// null. The current process is excluded by id.
+        /// null. The current process is excluded by id, and so is one whose main module cannot be
+        /// read (one run by another user or elevation level, or one that has ended).
         /// </summary>
         private static Process? HasPriorProcess()
         {
             var curr = Process.GetCurrentProcess();
 
             return Process.GetProcessesByName(curr.ProcessName)
-                .FirstOrDefault(p => p.Id != curr.Id && p.MainModule.FileName == curr.MainModule.FileName);
+                .FirstOrDefault(p =>
+                {
+                    try
+                    {
+                        return p.Id != curr.Id && p.MainModule.FileName == curr.MainModule.FileName;
+                    }
+                    catch (Exception)
+                    {
+                        return false;
+                    }
+                });
         }
 
         private static readonly string FALLBACK_DIRECTORY = "../../CrashLogs";
