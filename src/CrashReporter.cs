@@ -47,7 +47,7 @@ public partial class CrashReporter : Form
             // The form stays disabled while the synchronous send runs, so a second click cannot
             // send again. The form closes afterwards on success and on failure alike.
             Enabled = false;
-            using var smtpServer = new SmtpClient(m_config.smtpSever, m_config.smtpPort);
+            using var smtpServer = new SmtpClient(m_config.smtpServer, m_config.smtpPort);
             smtpServer.EnableSsl = m_config.useSSL;
             smtpServer.UseDefaultCredentials = false;
             smtpServer.Credentials =

@@ -186,7 +186,7 @@ namespace Acclimate_Crash_Reporter
 
                 return new UserConfig
                 {
-                    smtpSever = smtpFormat[0],
+                    smtpServer = smtpFormat[0],
                     smtpPort = int.Parse(smtpFormat[1]),
                     useSSL = int.Parse(smtpFormat[2]) != 0,
                     senderMail = lines[2],

@@ -7,7 +7,7 @@ namespace Acclimate_Crash_Reporter;
 /// </summary>
 public struct UserConfig
 {
-    public String smtpSever;
+    public String smtpServer;
     public int smtpPort;
     public bool useSSL;
     public String senderMail;
